@@ -1344,9 +1344,9 @@ namespace DaldeTia
             RepBrute = "        ";
         }
 
-        private void SetViewAscii(bool value) => f_ViewASCII = value;
+        internal void SetViewAscii(bool value) => f_ViewASCII = value;
 
-        private void Set_PtrAsciiViewDisplay(PtrDisplay.TypeDelegate_AsciiViewDisplay _unpointeur) => DelegateSur_AsciiViewDisplay = _unpointeur;
+        internal void Set_PtrAsciiViewDisplay(PtrDisplay.TypeDelegate_AsciiViewDisplay _unpointeur) => DelegateSur_AsciiViewDisplay = _unpointeur;
 
         public static string Identity { get => NameVersion; }
 
@@ -1750,8 +1750,8 @@ namespace DaldeTia
                 // exchange in progress; it is consumed and only counted.
                 if (ewh_SynchroThread.WaitOne(0)) { _cptBrut[(int)ComStatCPT.dbg]++; }; // DBG
                 // The wait handle is auto-reset, so one Set from Reception releases exactly this
-                // wait.
-                if (!ewh_SynchroThread.WaitOne(_Timeout))
+                // wait. Mono never raises DataReceived: there the wait reads the port itself.
+                if (!(IsMono ? Reception_Attente() : ewh_SynchroThread.WaitOne(_Timeout)))
                 {
                     f_TimeOutError = true;
                     _cptBrut[(int)ComStatCPT.TimeOut]++;
@@ -1764,11 +1764,31 @@ namespace DaldeTia
         const int __WAITREP_ = 68;
         const int __WAITEND_ = 85;
         const int __WAITSTX_ = 102;
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+
+        /// <summary>
+        /// Mono: until the timeout, hands the bytes waiting on the port to the reading and analysis
+        /// that Reception runs; true once a complete reply is analysed.
+        /// </summary>
+        private bool Reception_Attente()
+        {
+            DateTime fin = DateTime.Now.AddMilliseconds(_Timeout);
+            do
+            {
+                if (my_SerialPort.BytesToRead > 0) Lecture(my_SerialPort);
+                if (ewh_SynchroThread.WaitOne(1)) return true;
+            } while (DateTime.Now < fin);
+            return false;
+        }
+
         private void Reception( object sender, SerialDataReceivedEventArgs e )
         {
-            if ( e.EventType == SerialData.Chars )
+            if ( e.EventType == SerialData.Chars ) Lecture((SerialPort)sender);
+        }
+
+        private void Lecture(SerialPort lePort)
+        {
             {
-                SerialPort lePort = (SerialPort)sender;
                 bytesRead = 0;
 
                 try

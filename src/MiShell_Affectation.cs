@@ -583,10 +583,10 @@ public class MiShell_Affectation
     int Get_Date()
     {
         DateTime dt = DateTime.Now;
-        // Packs the date as year in the upper 16 bits, then month and day a byte each. For
-        // example, 2024-03-07 gives 2024*0x10000 + 3*0x100 + 7 = 0x07E80307. Later dates therefore
-        // compare greater as plain ints.
-        int v = dt.Year * 0x10000 + dt.Month * 0x100 + dt.Day;
+        // Packs the date a byte each: year less 2000 (as the YYMD qualifier reads it), month and
+        // day. For example, 2024-03-07 gives 24*0x10000 + 3*0x100 + 7 = 0x00180307. Later dates
+        // therefore compare greater as plain ints.
+        int v = (dt.Year - 2000) * 0x10000 + dt.Month * 0x100 + dt.Day;
         return v;
     }
 }

@@ -6,6 +6,15 @@ namespace DaldeTia.MiShell_CaractereSet
     /// </summary>
     public class MiShell_CharSet
     {
+        /// <summary>
+        /// What MiShell_Qualifier.Apply does: RIGHT reads a field, LEFT writes one.
+        /// </summary>
+        public enum wtd
+        {
+            RIGHT = DaldeTia.MiShell_2020.CTE_QUALIFIER.__RIGHT__,
+            LEFT = DaldeTia.MiShell_2020.CTE_QUALIFIER.__LEFT__,
+        }
+
         protected bool[] _define;
         private string _liste_OpCombine;
 

@@ -61,16 +61,16 @@ namespace DaldeTia.MiShell_2020
         return;
       }
       string TmpArg;
-      // A single argument that does not begin with '/' is taken as the script name; a single '/'
-      // option falls through to the loop below.
-      if (Nbre == 2) //MiShell Script without more
+      // A first argument that does not begin with '/' is taken as the script name; the options
+      // after it, or a first '/' option, go through the loop below.
+      if (Nbre >= 2) //MiShell Script [options]
       {
         TmpArg = TheLine[1];
         if (TmpArg.IndexOf('/') != 0)
         {
           Script = TmpArg;
           f_ScriptIsSet = true;
-          return;
+          if (Nbre == 2) return;
         }
       }
 

@@ -57,8 +57,8 @@ namespace  DaldeTia.MiShell_2020
 			_openfile_, //$OPENFILE string.pattern
 			_writefile_, _writelnfile_, _closefile_, _nop_,    //ne fait rien 
 			_run_, _runprog_, _include_, _exit_,
-			_entete_, _start_,    	//Entete d'affichage (message + journal)
-			 _startfrom_, _load_,	//mise a jour technique du $load
+			_entete_, _startfrom_,    	//Entete d'affichage (message + journal)
+			 _start_, _load_,	//mise a jour technique du $load
 			_download_,  _label_ ,        //numeroDeligne  numerodeligne
 
 			_unknow,
@@ -78,6 +78,10 @@ namespace  DaldeTia.MiShell_2020
 			_affectation_,
 
 			_breakpoint,
+
+			// lignes @ ! ( ? et textes des boîtes de dialogue
+			_variable_, _expression_, _tableau_, _if_instruction_,
+			_dialogbox_rep_send_, _dialogbox_rep_send_key_, _dialogbox_send_, _dialogbox_send_key_,
 
 			//pour jalonner l'execution lors de l'éditorisation	(affichage des erreurs de syntaxes), ce code doit être situé en fin de liste, car il s'agit du premier code virtuel
 			_ErreurScript, _AfterLastLine, _ErreurCompile, _allisdone
@@ -129,7 +133,7 @@ namespace  DaldeTia.MiShell_2020
 			"$include ", 
 			"$exit",             					
 			"$entetejournal",
-			"$start","$start ", 
+			"$start ","$start", 
 			"$load","$download",
 			};
         string[] _ListeEnum;
