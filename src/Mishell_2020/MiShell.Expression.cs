@@ -82,7 +82,8 @@ namespace DaldeTia.MiShell_2020
         private string Variable(ref string s, WhatData what_, WhatData indexeur_, int ligne_)
         {
             int index = 0;
-            if (s[0] != CTE_MISHELL.__PxV__ || !variables.TryInstallVariable(ref s, ref index, ligne_, false)) return VariableErreur(s[0] != CTE_MISHELL.__PxV__ ? 0 : index);
+            if (s[0] != CTE_MISHELL.__PxV__) return VariableErreur(0);
+            if (!variables.TryInstallVariable(ref s, ref index, ligne_, false)) return VariableErreur(index);
             affectation.Set(what_, index);
             if (what_ == WhatData.LEFT_VALUE) affectation.Set(WhatData.LEFT_TYPE, variables.Get_Type(index));
             if (s[0] != CTE_MISHELL.__PxI__) return null;

@@ -218,7 +218,11 @@ namespace DaldeTia.MiShell_2020
                     MiShell_Decoder.ExtractParam_FromMessageOrInput(texte, d_, ref message, ref saisie);
                     p1 = AddTexte(message);
                     if (d_ == Directive._message_) p2 = AddTexte(saisie);
-                    else if (saisie.StartsWith("@") && !variables.TryInstallVariable(ref saisie, ref p2, n_, false)) return VariableErreur(p2);
+                    else if (saisie.StartsWith("@"))
+                    {
+                        saisie += CTE_MISHELL.__FdL__;
+                        if (!variables.TryInstallVariable(ref saisie, ref p2, n_, false)) return VariableErreur(p2);
+                    }
                     return null;
                 case Directive._openfile_:
                     string fichier = string.Empty;
@@ -658,13 +662,14 @@ namespace DaldeTia.MiShell_2020
                 StopRun("$include annulé");
                 return true;
             }
+            string label = e_.Parametre_2 == -1 ? null : Texte(e_.Parametre_2);
             scripts.Push(CompiledScript, next_);
             Compile(File.ReadAllLines(fichier), CTE_MISHELL.__COMPIL_FROM_INTERNAL__, fichier);
             variables.Set_Value(CTE_Variable.__v_SCRIPTPATH__, fichier);
             int ligne = 1;
-            if (e_.Parametre_2 != -1 && !labels.Exist(Texte(e_.Parametre_2), ref ligne))
+            if (label != null && !labels.Exist(label, ref ligne))
             {
-                Erreur(e_, $"$include : label {Texte(e_.Parametre_2)} absent de {fichier}");
+                Erreur(e_, $"$include : label {label} absent de {fichier}");
                 next_ = actions.Count;
                 return false;
             }

@@ -21,7 +21,7 @@ namespace DaldeTia.MiShell_2020
     {
         private const string __SCRIPT_FILTER__ = "MiShell script|*.MiShell|Tous les fichiers|*.*";
 
-        private readonly string Version = Application.ProductVersion;
+        private readonly string Version = typeof(MiShell).Assembly.GetName().Version.ToString(3);
 
         private readonly MiShell_Argument arguments;
         private readonly MiShell_Variable variables;

@@ -580,8 +580,8 @@ namespace DaldeTia.MiShell_2020
 	
             if (CreationFile)
             {
-                //que si c'est un fichier complétement nouveau et l'extension n'est pas concernée
-                if (!f_FileExist)
+                //que si c'est un fichier complétement nouveau (ou écrasé par /OVERWRITE) et l'extension n'est pas concernée
+                if (!f_FileExist || f_mode)
                 {
                     if (!f_ExtIsMiShell_DF)
                     {

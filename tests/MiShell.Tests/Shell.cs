@@ -91,14 +91,20 @@ namespace MiShell.Tests
         {
             foreach (Form form in Application.OpenForms)
             {
-                if (!form.Modal || !form.Visible || answers.Count == 0) continue;
-                var answer = answers.Dequeue();
+                if (!form.Modal || !form.Visible) continue;
+                if (answers.Count == 0) Unexpected = form.GetType().Name;
+                var answer = answers.Count == 0 ? Tuple.Create(DialogResult.Cancel, (string)null) : answers.Dequeue();
                 var saisie = form.GetType().GetField("tb_saisie", BindingFlags.Instance | BindingFlags.NonPublic);
                 if (answer.Item2 != null) ((TextBox)saisie.GetValue(form)).Text = answer.Item2;
                 form.DialogResult = answer.Item1;
                 return;
             }
         }
+
+        /// <summary>
+        /// A dialog that came with no answer queued: it was cancelled.
+        /// </summary>
+        public string Unexpected;
 
         public string Value(string name_)
         {
@@ -130,6 +136,7 @@ namespace MiShell.Tests
                 Thread.Sleep(1);
             }
             if (Window.Running && !Window.Paused) throw new TimeoutException("script still running");
+            if (Unexpected != null) throw new InvalidOperationException("unexpected dialog " + Unexpected);
         }
 
         public void Run()
