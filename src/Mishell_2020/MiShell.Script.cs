@@ -97,7 +97,7 @@ namespace DaldeTia.MiShell_2020
                     e.Parametre_1 = CompileErreur(n, raison);
                 }
             }
-            if (from_ != CTE_MISHELL.__COMPIL_FROM_INTERNAL__) FillLabelList();
+            if (EditorCompiled) FillLabelList();
             return NbErreurs == 0;
         }
 
@@ -391,6 +391,7 @@ namespace DaldeTia.MiShell_2020
             var e = actions[PC, ""];
             if (IsEditorRunning)
             {
+                marges.LigneActive = e.Visuel - 1;
                 if (!SkipBreakPoint && marges.IsItBreakPoint(e.Visuel - 1))
                 {
                     Paused = true;
@@ -398,7 +399,6 @@ namespace DaldeTia.MiShell_2020
                     journal.Write($"Point d'arrêt ligne {e.Visuel}");
                     return;
                 }
-                marges.LigneActive = e.Visuel - 1;
             }
             SkipBreakPoint = false;
             int next = PC + 1, run = RunCount;

@@ -82,7 +82,6 @@ namespace DaldeTia.MiShell_2020
             confirm = new MiShell_ConfirmForm();
             colorize = new MiShell_Colorize(rtbScript, decoder.DirectiveS);
             marges = new MiShell_Marges(splitEditor, rtbScript, ColumnNotify);
-            marges.Set_Marge(MiShell_Marges.Constante.__MiMa__All__);
 
             Init_Device();
 
@@ -100,12 +99,14 @@ namespace DaldeTia.MiShell_2020
 
         #region ------------------ démarrage ------------------
         /// <summary>
-        /// Le script de la ligne de commande est chargé une fois l'éditeur affiché, pour que ses
-        /// couleurs tiennent.
+        /// La marge et le script de la ligne de commande attendent que l'éditeur soit affiché :
+        /// la marge place ses colonnes selon celles qui sont visibles, et les couleurs du script
+        /// ne tiennent qu'une fois l'éditeur créé.
         /// </summary>
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
+            marges.Set_Marge(MiShell_Marges.Constante.__MiMa__All__);
             if (arguments.Is_ScriptFile) LoadScript(Path.GetFullPath(arguments.ScriptName));
             if (arguments.Is_ComSetting) Setting(arguments.ComSetting);
             if (arguments.Is_StartAuto) RunScript();
@@ -125,13 +126,13 @@ namespace DaldeTia.MiShell_2020
 
         private void JournalNotify(int whattodo_, string complement_, ref string data_)
         {
-            bool ok = whattodo_ == 38994 || whattodo_ == 38996 || whattodo_ == 38998;
+            bool ok = whattodo_ == CTE_JOURNAL.__JNL_sfCO_OK__ || whattodo_ == CTE_JOURNAL.__JNL_sfDI_OK__ || whattodo_ == CTE_JOURNAL.__JNL_sfAU_OK__;
             if (ok) variables.Set_Value(CTE_Variable.__v_JNL_SAVE_FILE__, complement_);
             string texte = (ok ? "Journal sauvegardé : " : "Échec de la sauvegarde du journal : ") + complement_;
             // Pendant une sauvegarde automatique le journal est plein : le message attend qu'il
             // soit vidé.
-            if (whattodo_ >= 38998 && IsHandleCreated) BeginInvoke(new Action(() => journal.Write(texte)));
-            else if (whattodo_ < 38998) journal.Write(texte);
+            if (whattodo_ < CTE_JOURNAL.__JNL_sfAU_OK__) journal.Write(texte);
+            else if (IsHandleCreated) BeginInvoke(new Action(() => journal.Write(texte)));
         }
 
         private void JournalSaveAs()

@@ -77,6 +77,20 @@ namespace MiShell.Tests
         }
 
         [Fact]
+        public void Start_label_sets_where_the_run_begins()
+        {
+            Ui.Run(() =>
+            {
+                using (var s = new Shell("$journal jamais\n$start depart\ndepart:\n$journal ici\n"))
+                {
+                    s.Run();
+                    Assert.Contains("ici", s.Journal);
+                    Assert.DoesNotContain("jamais", s.Journal);
+                }
+            });
+        }
+
+        [Fact]
         public void Stop_with_text_ends_the_run_and_writes_its_text()
         {
             Ui.Run(() =>
