@@ -36,9 +36,18 @@ namespace MiShell.Tests
             if (!ready.Wait(10000)) throw new TimeoutException("fake board");
         }
 
-        public string[] Received
+        /// <summary>
+        /// The commands received, once there are at least count_ of them (or after 5 s).
+        /// </summary>
+        public string[] Received(int count_)
         {
-            get { lock (received) return received.ToArray(); }
+            var end = DateTime.Now.AddSeconds(5);
+            while (DateTime.Now < end)
+            {
+                lock (received) if (received.Count >= count_) break;
+                Thread.Sleep(10);
+            }
+            lock (received) return received.ToArray();
         }
 
         public void Dispose()

@@ -44,12 +44,38 @@ namespace MiShell.Tests
                 {
                     s.Load("script.MiShell", "$set Port = COM9\nVER\n$send ABC\n$ifrepis \"ABC\" goto bon\n$journal rate\nbon:\n$ifrepisnot \"ABC\" rate\n$send ABQD 5 7\n@s := @MISH_SM4F[1]\n$end\nrate:\n$journal rate\n");
                     s.Run();
-                    Assert.Equal(new[] { "VER", "ABC", "ABQD 5 7" }, board.Received);
+                    Assert.Equal(new[] { "VER", "ABC", "ABQD 5 7" }, board.Received(3));
                     Assert.Contains("> VER", s.Journal);
                     Assert.Contains("< VER [0x0001]", s.Journal);
                     Assert.DoesNotContain("rate", s.Journal);
                     Assert.Equal("ABQD 5 7", s.Value("MISH_MiComResponse"));
                     Assert.Equal("5", s.Value("s"));
+                }
+            });
+        }
+
+        [Fact]
+        public void Echo_modes_and_printxetat_choose_what_the_journal_shows()
+        {
+            Ui.Run(() =>
+            {
+                using (var s = new Shell())
+                using (new Board(s.Folder))
+                {
+                    s.Load("script.MiShell", "@MISH_PortUsed := \"COM9\"\n$printxetat\nUN\n");
+                    WindowTests.Menu(s, "Affichage", "Écho des commandes", "Réponses");
+                    s.Run();
+                    Assert.True(Com(s).IsOpen);
+                    Assert.Contains("< UN [0x0001]", s.Journal);
+                    Assert.DoesNotContain("> UN", s.Journal);
+                    Assert.Contains("X_Etat = 0x00", s.Journal);
+                    s.Load("script.MiShell", "DEUX\n$set Port = COM8\nTROIS\n");
+                    WindowTests.Menu(s, "Affichage", "Écho des commandes", "Erreurs");
+                    s.Answer(DialogResult.OK);
+                    s.Run();
+                    Assert.DoesNotContain("DEUX", s.Journal);
+                    Assert.Contains("> TROIS", s.Journal);
+                    Assert.Contains("[0x8100]", s.Journal);
                 }
             });
         }
@@ -115,8 +141,7 @@ namespace MiShell.Tests
                     s.Write("prog.txt", "; en-tete\nLIGNE1\n  ligne2 ; fin\n// note\n\nLIGNE3\n");
                     s.Load("script.MiShell", "$set Port = COM9\n$download \"prog.txt\" /AUTO /UPPER\n$journal fichier=[@MISH_DownLoadFile]\n");
                     s.Run();
-                    Shell.Pump(200);
-                    Assert.Equal(new[] { "LIGNE1", "LIGNE2", "LIGNE3" }, board.Received);
+                    Assert.Equal(new[] { "LIGNE1", "LIGNE2", "LIGNE3" }, board.Received(3));
                     Assert.Contains("prog.txt", s.Value("MISH_DownLoadFile"));
                 }
             });

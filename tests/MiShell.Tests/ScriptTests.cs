@@ -47,7 +47,7 @@ namespace MiShell.Tests
         }
 
         [Fact]
-        public void A_script_with_errors_does_not_run_when_the_confirmation_is_cancelled()
+        public void A_script_with_errors_runs_only_when_confirmed_and_an_empty_script_is_refused()
         {
             Ui.Run(() =>
             {
@@ -57,6 +57,10 @@ namespace MiShell.Tests
                     s.Run();
                     Assert.False(s.Window.Running);
                     Assert.DoesNotContain("ecrit", s.Journal);
+                    s.Load("script.MiShell", "; rien\n\n");
+                    s.Answer(DialogResult.OK);
+                    s.Run();
+                    Assert.Equal(0, s.Unanswered);
                 }
             });
         }

@@ -87,6 +87,8 @@ namespace MiShell.Tests
         /// </summary>
         public void Answer(DialogResult result_, string input_ = null) => answers.Enqueue(Tuple.Create(result_, input_));
 
+        public int Unanswered => answers.Count;
+
         private void AnswerDialog()
         {
             foreach (Form form in Application.OpenForms)
