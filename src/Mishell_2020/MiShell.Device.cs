@@ -114,7 +114,7 @@ namespace DaldeTia.MiShell_2020
                     fichier = dlg.FileName;
                 }
             }
-            else MiShell_Decoder.Check_FileName(ref fichier, ScriptFullName, true);
+            else MiShell_Decoder.Check_FileName(ref fichier, CompiledScriptPath, true);
             if (options.Contains("C") && !confirm.Ask(CTE_MISHELL.__DOWNLOADFILE_CONFIRM__, fichier))
             {
                 StopRun("$download annulé");

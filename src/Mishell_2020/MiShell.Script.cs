@@ -29,6 +29,11 @@ namespace DaldeTia.MiShell_2020
         private string InputLine = string.Empty;
         private bool EditorCompiled;
 
+        /// <summary>
+        /// Le fichier du script compilé : celui d'un $include, sinon celui de l'éditeur.
+        /// </summary>
+        private string CompiledScriptPath => CompiledScript == __EDITOR__ || CompiledScript == __INPUTZONE__ ? ScriptFullName : CompiledScript;
+
         internal bool Running { get; private set; }
         internal bool Paused { get; private set; }
         private bool StopOnError;
@@ -61,7 +66,7 @@ namespace DaldeTia.MiShell_2020
             CompiledFrom = from_;
             CompiledScript = script_;
             EditorCompiled = from_ == CTE_MISHELL.__COMPIL_FROM_SCRIPT__;
-            string chemin = from_ == CTE_MISHELL.__COMPIL_FROM_INTERNAL__ ? script_ : ScriptFullName;
+            string chemin = CompiledScriptPath;
 
             for (int i = 0; i < lignes_.Length; i++)
             {
@@ -434,7 +439,7 @@ namespace DaldeTia.MiShell_2020
             if (appelant == __EDITOR__) Compile(EditorLines, CTE_MISHELL.__COMPIL_FROM_SCRIPT__, __EDITOR__);
             else if (appelant == __INPUTZONE__) Compile(new[] { InputLine }, CTE_MISHELL.__COMPIL_FROM_INPUTZONE__, __INPUTZONE__);
             else Compile(File.ReadAllLines(appelant), CTE_MISHELL.__COMPIL_FROM_INTERNAL__, appelant);
-            variables.Set_Value(CTE_Variable.__v_SCRIPTPATH__, appelant == __EDITOR__ || appelant == __INPUTZONE__ ? ScriptFullName : appelant);
+            variables.Set_Value(CTE_Variable.__v_SCRIPTPATH__, CompiledScriptPath);
             PC = retour;
         }
 
@@ -537,7 +542,7 @@ namespace DaldeTia.MiShell_2020
                 case Directive._timeOFF_: journal.TimeInJournal = false; break;
                 case Directive._diffrep_: journal.All_or_Diff = false; break;
                 case Directive._allrep_: journal.All_or_Diff = true; break;
-                case Directive._entete_: journal.Entete(ScriptFullName); break;
+                case Directive._entete_: journal.Entete(CompiledScriptPath); break;
                 case Directive._XetatON_: PrintXEtat = true; break;
                 case Directive._XetatOFF_: PrintXEtat = false; break;
                 case Directive._set_: return Setting(TexteSubstitue(p1));
@@ -633,7 +638,7 @@ namespace DaldeTia.MiShell_2020
         {
             string fichier = TexteSubstitue(e_.Parametre_1);
             if (fichier.Length != 0 && !Path.IsPathRooted(fichier))
-                fichier = Path.Combine(MiShell_Decoder.Get_ActualScriptPathName(CompiledScript == __EDITOR__ || CompiledScript == __INPUTZONE__ ? ScriptFullName : CompiledScript), fichier);
+                fichier = Path.Combine(MiShell_Decoder.Get_ActualScriptPathName(CompiledScriptPath), fichier);
             bool confirmation = false;
             if (files.RunTime_OpenBeforeConfirm(fichier, e_.Parametre_2, e_.Visuel, ref confirmation))
             {
