@@ -54,9 +54,22 @@ namespace DaldeTia.MiShell_2020
                     string[] etats = { "", "aucun port", "", "échec", "---", "***" };
                     lbIndicateur.Text = complement > 0 && complement < etats.Length ? etats[complement] : "";
                     return string.Empty;
+                case CTE_PORTCOM.__DEVICE_ADD__: texte_ = $"Port {texte_} branché"; break;
+                case CTE_PORTCOM.__DEVICE_REMOVE__: texte_ = $"Port {texte_} débranché"; break;
+                case CTE_PORTCOM.__WARNING_LISTALTERED__: texte_ = "Liste des ports modifiée pendant qu'elle était ouverte"; break;
+                case CTE_PORTCOM.__DEVICE_UNKNOW__: texte_ = "Périphérique inconnu branché ou débranché (pas un port série)"; break;
             }
             journal.Write(texte_);
             return string.Empty;
+        }
+
+        /// <summary>
+        /// Un port série branché ou débranché (WM_DEVICECHANGE) est remis à MiShell_PortCOM.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == 0x0219) portcom.Check_DeviceChange(m.WParam.ToInt32(), m.LParam);
+            base.WndProc(ref m);
         }
 
         /// <summary>

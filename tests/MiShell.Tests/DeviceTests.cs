@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using DaldeTia;
 using Xunit;
@@ -30,6 +32,50 @@ namespace MiShell.Tests
                     typeof(ToolStripComboBox).GetMethod("OnDropDownClosed", flags).Invoke(combo, new object[] { System.EventArgs.Empty });
                     Assert.True(Com(other).IsOpen);
                     Assert.Equal("COM9", other.Value("MISH_PortUsed"));
+                }
+            });
+        }
+
+        /// <summary>
+        /// A WM_DEVICECHANGE message as Windows sends it, with a DEV_BROADCAST_PORT block of this
+        /// device type and port name, handed to the window.
+        /// </summary>
+        private static void DeviceChange(Shell s_, int event_, int devicetype_, string port_)
+        {
+            int size = 12 + (port_.Length + 1) * 2;
+            IntPtr block = Marshal.AllocHGlobal(size);
+            try
+            {
+                Marshal.WriteInt32(block, 0, size);
+                Marshal.WriteInt32(block, 4, devicetype_);
+                Marshal.WriteInt32(block, 8, 0);
+                for (int i = 0; i <= port_.Length; i++) Marshal.WriteInt16(block, 12 + 2 * i, i < port_.Length ? port_[i] : (char)0);
+                var message = Message.Create(s_.Window.Handle, 0x0219, (IntPtr)event_, block);
+                typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(s_.Window, new object[] { message });
+            }
+            finally { Marshal.FreeHGlobal(block); }
+        }
+
+        [Fact]
+        public void A_port_plugged_in_or_pulled_out_reaches_the_port_list_and_the_journal()
+        {
+            Ui.Run(() =>
+            {
+                using (var s = new Shell("$set Port = COM9\n"))
+                using (new Board(s.Folder))
+                {
+                    s.Run();
+                    Assert.True(Com(s).IsOpen);
+                    DeviceChange(s, 0x8000, 3, "COM12");
+                    Assert.Contains("Port COM12 branché", s.Journal);
+                    Assert.True(Com(s).IsOpen);
+                    DeviceChange(s, 0x8000, 5, "");
+                    Assert.Contains("Périphérique inconnu branché ou débranché", s.Journal);
+                    DeviceChange(s, 0x8004, 3, "COM9");
+                    Assert.Contains("Port COM9 débranché", s.Journal);
+                    Assert.False(Com(s).IsOpen);
+                    Assert.Equal("none", s.Value("MISH_PortUsed"));
+                    Assert.Equal("échec", s.Get<ToolStripLabel>("lbIndicateur").Text);
                 }
             });
         }
