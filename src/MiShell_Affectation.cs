@@ -418,10 +418,10 @@ public class MiShell_Affectation
                     int oldtype = 0;
                     object val_op;
                     object old_varval = 0;
-                    // Passing true asks the callback for the result type of the binary operation.
+                    // BINAIRE asks the callback for the result type of the binary operation.
                     // DONTAFFECT means the operand types can't be combined, and nothing is
                     // written.
-                    typefinal = Dlg_CheckOperateur(true,wt,tA,tB);
+                    typefinal = Dlg_CheckOperateur(BINAIRE,wt,tA,tB);
                     if (typefinal != CTE_Erreur.DONTAFFECT)
                     {
                         val_op = Dlg_ApplyOperateur(CTE_Operateur.__COMPARE, wt, opA, tA, opB, tB);

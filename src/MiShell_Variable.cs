@@ -412,10 +412,10 @@ public class MiShell_Variable
     bool b_Error_=false;
     int i = 0 ;
     _ercode_ = 425923073;
-    while (!fin_)
+    while (!fin_ && i < Input_.Length)
     {
-      // Scans name characters until the first one outside the set; the loop stops there or on an
-      // error.
+      // Scans name characters until the first one outside the set or the end of the input; the
+      // loop stops there or on an error.
       if (VariableChar.IsCharInSet(Input_[i]))
       {
         if (i == 0)
@@ -428,8 +428,8 @@ public class MiShell_Variable
           } 
         }
         
-        // i counts accepted characters, so it ends as the name length. A name that fills the whole
-        // input indexes past its end.
+        // i counts accepted characters, so it ends as the name length, the whole input when the
+        // name fills it.
         i++;
         
         // A 26th valid character fails with the too-long code; names of up to 25 characters

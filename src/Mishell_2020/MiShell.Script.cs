@@ -319,8 +319,7 @@ namespace DaldeTia.MiShell_2020
             if (Running) return;
             variables.Delete_UserVar();
             bool ok = Compile(EditorLines, CTE_MISHELL.__COMPIL_FROM_SCRIPT__, __EDITOR__);
-            bool vide = true;
-            for (int i = 0; i < actions.Count && vide; i++) vide = !actions[i, ""].IsActionUtile;
+            bool vide = !actions.Find_FirstUtile(0);
             if (vide)
             {
                 confirm.Ask(CTE_MISHELL.__WARNING_NO_SCRIPT__);
@@ -387,7 +386,7 @@ namespace DaldeTia.MiShell_2020
         private void Step()
         {
             if (!Running || Paused || DateTime.Now < WaitUntil) return;
-            while (PC < actions.Count && !actions[PC, ""].IsActionUtile) PC++;
+            actions.Find(ref PC);
             if (PC < 0 || PC >= actions.Count)
             {
                 EndOfScript();

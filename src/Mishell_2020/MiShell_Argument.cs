@@ -90,13 +90,14 @@ namespace DaldeTia.MiShell_2020
             // The '=' position is found in the lowered copy, but the value is cut from the
             // original param so the script path keeps its case; the indexes match because only a
             // trailing space was added.
+            // A bare /script names no script and sets nothing.
             int pos = TmpArg.IndexOf('=');
             if (pos != -1)
             {
               TmpArg = param.Substring(pos + 1);
+              Script = TmpArg.Trim(cut);
+              f_ScriptIsSet = true;
             }
-            Script = TmpArg.Trim(cut);
-            f_ScriptIsSet = true;
           }
 
           if (TmpArg.IndexOf("/comsetting") == 0)

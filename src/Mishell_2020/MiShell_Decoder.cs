@@ -186,7 +186,8 @@ namespace DaldeTia.MiShell_2020
                 case MiShell_Directives._Directive_._ifrepis_:
                 case MiShell_Directives._Directive_._ifrepisnot_:
 
-                    // LastIndexOf returns -1 when the line has no '"', and Substring(-1) throws.
+                    // A line without '"' has no reply text to test and is refused.
+                    if (Ligne_.LastIndexOf('"') == -1) { retour = false; break; }
                     // The '~' sentinel keeps the trailing Trim from eating into a label that
                     // follows.
                     string texte_2 = Ligne_.Substring(Ligne_.LastIndexOf('"')) + '~';
@@ -214,11 +215,11 @@ namespace DaldeTia.MiShell_2020
                         {
                             retour = false;
                         }
-
-                        // Ligne_ is replaced and true is returned even when the label trimmed to
-                        // empty; the false set just above is overwritten.
-                        Ligne_ = texte_2;
-                        retour = true;
+                        else
+                        {
+                            Ligne_ = texte_2;
+                            retour = true;
+                        }
                     }
 
                     break;
@@ -908,8 +909,7 @@ namespace DaldeTia.MiShell_2020
                 return true;
             }
 
-            // When no second quote exists, Opener is -1 and Closer keeps the stale index from the
-            // file name. The Substring then depends on that earlier position.
+            // Without a second quote there is no argument, only the option.
             Opener = leretour.IndexOf('"');
             if (!(Opener == -1))
             {
@@ -921,6 +921,12 @@ namespace DaldeTia.MiShell_2020
                     ArgumentOrDetailErreur_ = "Erreur de syntaxe sur l'argument ";
                     return false;
                 }
+            }
+            else
+            {
+                ArgumentOrDetailErreur_ = string.Empty;
+                if (leretour.ToLower().Contains("/nowait")) option = "nowait";
+                return true;
             }
 
             ArgumentOrDetailErreur_ = leretour.Substring(Opener + 1, Closer - Opener - 1).Trim();

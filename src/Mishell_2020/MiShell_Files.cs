@@ -458,8 +458,7 @@ namespace DaldeTia.MiShell_2020
         private bool Write(string what_, bool With_NewLine)
         {
             if (!f_OpenFileSucceed ) return Set_Erreur( " ?! détection d'un $writefile sans un $openfile valide ");
-            // Both flags are needed because f_OpenFileSucceed is set even when the header write
-            // fails.
+            // The writer itself must exist too.
             if (!f_StreamIsCreate)  return Set_Erreur( " [$writefile] Défaut d'analyse : f_StreamIsCreate = false ");
 	
             try { DataFileMiShell.Write ( what_ + ((With_NewLine) ? _nl_ : "") ); }
@@ -567,7 +566,8 @@ namespace DaldeTia.MiShell_2020
             try
             {
                 // Opening with append = !f_mode keeps the overwrite bit and the writer's append
-                // flag in step.
+                // flag in step. A file still open from an earlier $openfile is closed first.
+                CloseFile();
                 DataFileMiShell = new System.IO.StreamWriter(this.FileName, !this.f_mode );
                 CreationFile = true;
                 f_StreamIsCreate = true;
@@ -597,7 +597,7 @@ namespace DaldeTia.MiShell_2020
                 }
 
             }
-            f_OpenFileSucceed = true;
+            f_OpenFileSucceed = CreationFile;
 
             if (f_autosave)
             {
@@ -605,7 +605,7 @@ namespace DaldeTia.MiShell_2020
                 // the resolved filename and modes.
                 if (PtrNotifyAutoSaveFn != null) PtrNotifyAutoSaveFn(NumeroLigne, GenereCommande());
             }
-			return true;
+			return CreationFile;
         }
 
         internal bool RunTime_Write(string what_, bool With_NewLine = true)

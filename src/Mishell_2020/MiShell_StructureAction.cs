@@ -289,9 +289,9 @@ namespace DaldeTia.MiShell_2020
 		{
 			if (Index_ >= 0 & Index_ < Liste.Count)
 			{
-				// Moves Index_ forward to the first element with a real action; Index_ is not
-				// checked against the end inside the loop.
-				while (true)
+				// Moves Index_ forward to the first element with a real action; with none left,
+				// Index_ ends at Count and _unknow is returned.
+				while (Index_ < Liste.Count)
                 {
 					if (Liste[Index_].IsActionUtile)
                     {
@@ -308,14 +308,14 @@ namespace DaldeTia.MiShell_2020
 			if (index_ >= 0 & index_ < Liste.Count)
 			{
 				int j = index_;
-				while (true)
+				while (j < Liste.Count)
                 {
-					// Only the element at index_ is tested; the loop never advances.
-					if (Liste[index_].IsActionUtile)
+					// True as soon as an element from index_ on has a real action.
+					if (Liste[j].IsActionUtile)
 					{
 						return true;
                     }
-					else return false;
+					else j++;
 				}
 					
 			}

@@ -32,9 +32,8 @@ namespace DaldeTia.Mishell_Constantes
             {
                 // "0x12" starts after two characters and "h12" after one; lesHexa records which
                 // prefix so the right length is cut before conversion.
-                if (ligne_[1] == 'x' | ligne_[1] == 'X')
+                if (ligne_.Length > 1 && (ligne_[1] == 'x' | ligne_[1] == 'X'))
                 {
-                    // ligne_[1] throws on a one-character line that starts with '0'.
                     lesHexa = false;
 
                     baseInput = BaseInput.__Hexa__;
@@ -54,10 +53,9 @@ namespace DaldeTia.Mishell_Constantes
 
             bool flag2 = false;
 
-            while (!flag1)
+            // A number that runs to the end of the line ends there.
+            while (!flag1 && index_start < ligne_.Length)
             {
-                // No end-of-line check is made: a number that runs to the end of the string throws
-                // IndexOutOfRangeException, so the line needs a trailing non-number character.
                 char ch = ligne_[index_start];
 
                 switch (baseInput)
@@ -65,9 +63,8 @@ namespace DaldeTia.Mishell_Constantes
                     case BaseInput.__Decimal__:
                         if (!MiShell_CaractereSet.MiShell_CharSet.Is_Digit(ch))
                         {
-                            // Both '.' and ',' start the fraction, but the text passed to
-                            // float.TryParse keeps the character, so its meaning depends on the
-                            // current culture.
+                            // Both '.' and ',' start the fraction; Conv_Float reads either one
+                            // as the decimal point, whatever the current culture.
                             if (ch == '.' | ch == ',')
                             {
                                 index_start++;
@@ -174,7 +171,7 @@ namespace DaldeTia.Mishell_Constantes
 
             if (caractere == '0')
             {
-                if (ligne_[1] == 'x' | ligne_[1] == 'X')
+                if (ligne_.Length > 1 && (ligne_[1] == 'x' | ligne_[1] == 'X'))
                 {
                     lesHexa = false;
 
@@ -195,7 +192,7 @@ namespace DaldeTia.Mishell_Constantes
 
             bool flag2 = false;
 
-            while (!flag1)
+            while (!flag1 && index_start < ligne_.Length)
             {
                 char ch = ligne_[index_start];
 
@@ -350,7 +347,7 @@ namespace DaldeTia.Mishell_Constantes
         /// </summary>
         private static int Conv_DecToDec(string endecimal_) => int.TryParse(endecimal_, out int _outVal) ? _outVal : 0;
 
-        private static float Conv_Float(string endecimal_) => float.TryParse(endecimal_, out float _outFloatVal) ? _outFloatVal : 0.0f;
+        private static float Conv_Float(string endecimal_) => float.TryParse(endecimal_.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float _outFloatVal) ? _outFloatVal : 0.0f;
 
         private enum BaseInput
         {

@@ -125,9 +125,10 @@ namespace DaldeTia.Mishell_Qualifier
         }
         private Boolean IsQualifier(string qualifier_)
         {
-            // Substring test on the joined list, so a fragment of a name also passes; GetIndex
-            // then maps anything that is not a whole name to _32b.
-            return (Glb_Qualifieur.Contains(qualifier_));
+            // Substring test on the joined list, in either case since Extract upper-cases the name,
+            // so a fragment of a name also passes; GetIndex then maps anything that is not a whole
+            // name to _32b.
+            return (Glb_Qualifieur.IndexOf(qualifier_, StringComparison.OrdinalIgnoreCase) != -1);
         }
         public int GetIndex(string qualifier_)
         {

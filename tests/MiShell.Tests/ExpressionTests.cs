@@ -96,7 +96,38 @@ namespace MiShell.Tests
                     Assert.Contains("Erreur ligne 8 : opérateur attendu", s.Journal);
                     Assert.Contains("Erreur ligne 9 : label incorrect : @a", s.Journal);
                     Assert.Contains("Compilation : 8 erreur(s)", s.Journal);
+                    string seul = "@seul";
+                    int index = 0;
+                    Assert.True(s.Variables.TryInstallVariable(ref seul, ref index, 1));
+                    Assert.Equal("", seul);
                 }
+            });
+        }
+
+        [Fact]
+        public void Constants_end_with_the_line_and_take_either_decimal_separator_in_any_culture()
+        {
+            string ligne = "12";
+            int entier = 0, what = 0;
+            float flottant = 0;
+            Assert.True(DaldeTia.Mishell_Constantes.MiShell_Constantes.ScanForCte_IntOrFloat(ref ligne, ref entier, ref flottant, ref what));
+            Assert.Equal(12, entier);
+            ligne = "0";
+            Assert.True(DaldeTia.Mishell_Constantes.MiShell_Constantes.ScanForCte(ref ligne, ref entier));
+            Assert.Equal(0, entier);
+            Ui.Run(() =>
+            {
+                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+                try
+                {
+                    using (var s = new Shell("@f := 1.5 + 1,25\n$journal f=[@f]\n"))
+                    {
+                        s.Run();
+                        Assert.Contains("f=2.75", s.Journal);
+                    }
+                }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             });
         }
 

@@ -50,6 +50,9 @@ namespace MiShell.Tests
                     s.Run();
                     s.Run();
                     Assert.Equal("//MiShell_DF" + System.Environment.NewLine + "n=7\r\nfin\r\n", File.ReadAllText(s.PathOf("mesures.txt")));
+                    s.Load("script.MiShell", "$openfile \"a.txt\" /NOCONFIRM\n$writelnfile un\n$openfile \"b.txt\" /NOCONFIRM\n$writelnfile deux\n");
+                    s.Run();
+                    Assert.Equal("//MiShell_DF" + System.Environment.NewLine + "un\r\n", File.ReadAllText(s.PathOf("a.txt")));
                 }
             });
         }
@@ -74,6 +77,10 @@ namespace MiShell.Tests
                     s.Run();
                     Assert.Contains("détection d'un $writefile sans un $openfile valide", s.Journal);
                     Assert.DoesNotContain("jamais2", s.Journal);
+                    s.Load("script.MiShell", "$openfile \"absent/x.txt\" /NOCONFIRM\n$journal jamais3\n");
+                    s.Run();
+                    Assert.Contains("Erreur ligne 1 : $openfile : exception", s.Journal);
+                    Assert.DoesNotContain("jamais3", s.Journal);
                 }
             });
         }
@@ -114,10 +121,11 @@ namespace MiShell.Tests
         {
             Ui.Run(() =>
             {
-                using (var s = new Shell("$runprog \"sh\" \"-c 'exit 4'\"\n$journal code=[@MISH_rpExitCode]\n"))
+                using (var s = new Shell("$runprog \"true\" /nowait\n$runprog \"sh\" \"-c 'exit 4'\"\n$journal code=[@MISH_rpExitCode]\n"))
                 {
                     s.Run();
                     Assert.Contains("code=4", s.Journal);
+                    Assert.DoesNotContain("Erreur", s.Journal);
                 }
             });
         }

@@ -61,6 +61,10 @@ namespace MiShell.Tests
                     s.Answer(DialogResult.OK);
                     s.Run();
                     Assert.Equal(0, s.Unanswered);
+                    s.Load("script.MiShell", "; debut\n$journal entre commentaires\n; fin\n");
+                    s.Run();
+                    Assert.Contains("entre commentaires", s.Journal);
+                    Assert.Contains("Fin du script : fin du script", s.Journal);
                 }
             });
         }
