@@ -35,6 +35,7 @@ namespace DaldeTia
                                                     "[DC1]","[DC2]","[DC3]","[DC4]","[NAK]","[SYN]","[ETB]","[XER]","[EM]","[XON]\r\n","[ESC]",
                                                     "[FS]","[GS]","[RS]","[US]"};
         private string theData = string.Empty;
+        private readonly object theDataLock = new object();
 
         //####  THREAD  ####
         private System.ComponentModel.IContainer components;
@@ -212,13 +213,13 @@ namespace DaldeTia
         }
         /// <summary>
         /// Formats the first _Nb bytes of _data; an _Nb above _data.Length throws. It touches no
-        /// control: the text waits in theData until the UI-thread timer appends it. Each call
-        /// replaces theData rather than adding to it.
+        /// control: the text is added to theData, under its lock, until the UI-thread timer
+        /// appends it.
         /// </summary>
         private void Display(byte[] _data, int _Nb)
         {
             Byte T;
-            theData = string.Empty;
+            string batch = string.Empty;
             if (FL_ASCIIorHEX == false)// HEX
             {
                 for (int n = 0; n < _Nb; n++)
@@ -228,10 +229,10 @@ namespace DaldeTia
                     // goes out as a character.
                     if (T < 32)
                     {
-                        theData += _CODAGE_[(int)T];
+                        batch += _CODAGE_[(int)T];
                     }
-                    else if (T > 127) theData += _data[n].ToString("X2");
-                    else theData += ((char)_data[n]).ToString();
+                    else if (T > 127) batch += _data[n].ToString("X2");
+                    else batch += ((char)_data[n]).ToString();
                 }
             }
             else // _ASCII_
@@ -239,11 +240,15 @@ namespace DaldeTia
                 for (int n = 0; n < _Nb; n++)
                 {
                     // Every byte becomes the char with the same code, control bytes included.
-                    theData += ((char)_data[n]).ToString();
+                    batch += ((char)_data[n]).ToString();
                 }
             }
-            FL_SomethingToDo = true;
-            
+            lock (theDataLock)
+            {
+                theData += batch;
+                FL_SomethingToDo = true;
+            }
+
         }
         private void bn_Clear_Click(object sender, EventArgs e)
         {
@@ -265,15 +270,22 @@ namespace DaldeTia
             Refresh();
         }
         /// <summary>
-        /// Windows Forms timer, so this runs on the UI thread every 50 ms; each prepared batch is
-        /// appended once, then the flag waits for the next Display.
+        /// Windows Forms timer, so this runs on the UI thread every 50 ms; the text gathered since
+        /// the last tick is taken under the lock and appended once, then the flag waits for the
+        /// next Display.
         /// </summary>
         private void t_Display_Tick(object sender, EventArgs e)
         {
             if(FL_SomethingToDo)
             {
-                FL_SomethingToDo = false;
-                tb_edit.AppendText(theData);
+                string texte;
+                lock (theDataLock)
+                {
+                    FL_SomethingToDo = false;
+                    texte = theData;
+                    theData = string.Empty;
+                }
+                tb_edit.AppendText(texte);
             }
         }
     }

@@ -44,7 +44,7 @@ namespace DaldeTia
         private void ResetDebug() => f_OutputIsUsed = false;
         private delegate void TypeDelegate_Analyse(); // Declaration Type 
         private TypeDelegate_Analyse DelegateSur_Analyse; // Creation de l'instance
-        private static EventWaitHandle ewh_SynchroThread = null;
+        private EventWaitHandle ewh_SynchroThread = null;
 
         private SerialPort my_SerialPort = null;
         private bool f_SystemError = false;
@@ -99,17 +99,22 @@ namespace DaldeTia
 
         public void Reset()
         {
-            if (IsOpen)
+            // The port itself: IsOpen also answers true for SIMULATION, whose port is closed.
+            bool open_ = my_SerialPort.IsOpen;
+            if (open_)
             {
                 // Pending bytes in both directions are dropped and any leftover completion signal
-                // cleared, so the next exchange starts clean.
+                // cleared, so the next exchange starts clean. The port is closed while the baud
+                // rate changes, which BaudRate refuses on an open port.
                 my_SerialPort.DiscardInBuffer();
                 my_SerialPort.DiscardOutBuffer();
                 ewh_SynchroThread.Reset();
+                Close();
             }
             // Clears all status bits, then restores the default driver and its baud rate.
             _Status = __RESET_STATUS__;
             DriverMidi = "DMAC";
+            if (open_) Open();
         }
 
         //--------------------------------------------------------------------------------
@@ -643,6 +648,8 @@ namespace DaldeTia
             // Appending " !" guarantees a separator after the last parameter, so the parameter
             // parsing always finds a space.
             tcmde += " !"; // apres la convertion du param1 l'algo attend un espace separateur
+            // An address alone leaves no three characters of mnemonic.
+            if (tcmde.Length < (IsAdresse ? 2 : 0) + 3) return Finalise(__TOOSMALL__);
             if (!IsCmde(tcmde.Substring((IsAdresse ? 2 : 0), 3))) return Finalise(__UNKNOWN__);
             if (!BuildCmde(tcmde)) { return Finalise(__CMDEERROR__); }; // BUILD !
 
@@ -677,7 +684,11 @@ namespace DaldeTia
                         break;
                 }
                 f_SendByMacConverter = true;
+                // Send_Internal starts each frame from a cleared status; the flags of the frames
+                // before it are added back, so the mnemonic's status keeps every error.
+                uint cumul_ = _Status;
                 Send_Internal(EnvoiTrame);
+                _Status |= cumul_;
                 Set(Flag.cs_MACCONVERTER);
                 idxEmission++;
             }
@@ -791,7 +802,7 @@ namespace DaldeTia
             }
             // A failed or unparsable intermediate reply cancels the remaining frames and returns
             // an error text.
-            ListeTraitement[idxEmission] = -1; MacCnv__FinalReponse = " ! MacCnv : erreur trame intermedaire "; f_Need_To_Cancel = true;
+            ListeTraitement[idxEmission + 1] = -1; MacCnv__FinalReponse = " ! MacCnv : erreur trame intermedaire "; f_Need_To_Cancel = true;
             return true;
         }
         //--------------------------------------------------------------------------------
@@ -1221,10 +1232,10 @@ namespace DaldeTia
 
         public int Open(string driver_, string portname_, string baudrate_)
         {
-            // Every open starts from a cleared status; for SIMULATION nothing else is done.
+            // Every open starts from a cleared status; opening SIMULATION again does nothing else.
             _Status = __RESET_STATUS__;
             Timeout_Cpt = 15;
-            if (Current_driver == DriverOrProtocol.SIMULATION)
+            if (Current_driver == DriverOrProtocol.SIMULATION && string.Compare(driver_, "SIMULATION", true) == 0)
             {
                 return __RESET_STATUS__;
             }
@@ -1238,8 +1249,9 @@ namespace DaldeTia
             Idx_BufCom = 0;
             Cpt_BufCom = _MAXCOUNT_;
             Idx_Analyse = 0;
-            // The handler is added on every open and removed on close, so it is attached once per
-            // open port.
+            // The handler is added on every open and removed on close, and first removed here in
+            // case an earlier open failed, so it is attached once per open port.
+            my_SerialPort.DataReceived -= Reception;
             my_SerialPort.DataReceived += new SerialDataReceivedEventHandler( Reception );
             PortName = portname_;
             // Setting the driver also loads its default baud rate, so the explicit baud rate must
@@ -1459,10 +1471,9 @@ namespace DaldeTia
             SendThread = new System.Threading.Thread(Emission_Thread);
             SendThread.Start(Formattage(data));
 
-            // The emission thread waits up to _Timeout (30000 ms at most), so a 10 s join can
-            // expire before the thread ends for long timeouts; expiry is treated as a system
-            // error.
-            if (!SendThread.Join(10000))
+            // The emission thread waits up to _Timeout (30000 ms at most) after its write, so the
+            // join allows that plus 10 s; expiry is treated as a system error.
+            if (!SendThread.Join(_Timeout + 10000))
             {
                 f_SystemError = true;
             }

@@ -485,14 +485,13 @@ namespace DaldeTia.MiTools {
       if (this.DownLoad_Option == __MODE_NOTHING__) return;
 
       Graphics g = e.Graphics;
-      Rectangle r = e.ClipRectangle;
-      // Bar width is percent/100 of the clip width, so 25% of a 400 px clip fills 100 px.
+      Rectangle r = ((Control)sender).ClientRectangle;
+      // Bar width is percent/100 of the label width, so 25% of a 400 px label fills 100 px.
       decimal _dim = this.Glb_Visu / 100 * r.Width;
 
       g.FillRectangle(this.Br_Pen, 0, 0, (float)_dim, r.Height);
       g.FillRectangle(this.Br_Fond, (float)_dim, 0, r.Width, r.Height);
-      // Top and Left are passed as x and y in swapped order; both are 0 for a full repaint.
-      g.DrawString(this.DisplayName, this.Fnt, this.Br_Black, (float)r.Top, (float)r.Left);
+      g.DrawString(this.DisplayName, this.Fnt, this.Br_Black, (float)r.Left, (float)r.Top);
     }
 
     private void Bn_DownLoad_Click(object sender, EventArgs e) {

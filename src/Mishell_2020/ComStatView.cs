@@ -124,12 +124,11 @@ namespace DaldeTia.MiShell_2020
             // clipped.
             size = TextRenderer.MeasureText("99999999", Grid.Font);
             _WidthValues = size.Width;
-            // Form size is recomputed from the labels, so the form must be re-anchored afterwards,
-            // and the separator follows the widest name plus 5 pixels.
-            Width = _NameSize + _WidthValues;
-            // Each row is the font height plus 6 pixels; four rows at a font height of 22 give 112
-            // pixels.
-            Height = _Nb_element * _H_L;
+            // The client area is recomputed from the labels, so the form must be re-anchored
+            // afterwards, and the separator follows the widest name plus 5 pixels. Each row is the
+            // font height plus 6 pixels; four rows at a font height of 22 give 112 pixels, and one
+            // more for the bottom line.
+            ClientSize = new Size(_NameSize + _WidthValues, _Nb_element * _H_L + 1);
             WhereIam();
             _VerticalSep = _NameSize;
          }
@@ -155,7 +154,7 @@ namespace DaldeTia.MiShell_2020
       /// </summary>
       void WhereIam()
       {
-         Point Pos = _Ancre.PointToScreen(_Ancre.Location);
+         Point Pos = _Ancre.PointToScreen(Point.Empty);
          this.Top = Pos.Y + _Ancre.ClientSize.Height - Height;
          this.Left = Pos.X + _Ancre.ClientSize.Width - Width;
          Opacity = 1;
@@ -201,8 +200,8 @@ namespace DaldeTia.MiShell_2020
       private void Grid_Paint(object sender, PaintEventArgs e)
       {
          Graphics g = e.Graphics;
-         int ClientH = e.ClipRectangle.Height;
-         int ClientW = e.ClipRectangle.Width;
+         int ClientH = Grid.ClientSize.Height;
+         int ClientW = Grid.ClientSize.Width;
 
          for (int _iRow = 0; _iRow < _Nb_element; _iRow++)
          {
@@ -258,7 +257,7 @@ namespace DaldeTia.MiShell_2020
             parentzone = Grid.Parent.ClientRectangle;
             // Dragging is bounded by the screen containing the press point, not by the parent
             // client area.
-            parentzone = Screen.GetBounds(e.Location);
+            parentzone = Screen.GetBounds(Grid.PointToScreen(e.Location));
             Grid.Cursor = Cursors.SizeAll;
          }
       }
@@ -274,12 +273,12 @@ namespace DaldeTia.MiShell_2020
 
             // aretes de l'ecran pour Aero Windows crossaxe
 
-            if (_y <= 0) _y = 1;
-            if (_x <= 0) _x = 1;
+            if (_y <= parentzone.Top) _y = parentzone.Top + 1;
+            if (_x <= parentzone.Left) _x = parentzone.Left + 1;
             // Clamps so the whole panel stays inside the screen bounds; the left and top edges
             // stay at least 1 pixel in.
-            if (_x + Grid.Parent.Width >= parentzone.Width) _x = parentzone.Width - Grid.Parent.Width;
-            if (_y + Grid.Parent.Height >= parentzone.Height) _y = parentzone.Height - Grid.Parent.Height;
+            if (_x + Grid.Parent.Width >= parentzone.Right) _x = parentzone.Right - Grid.Parent.Width;
+            if (_y + Grid.Parent.Height >= parentzone.Bottom) _y = parentzone.Bottom - Grid.Parent.Height;
 
 
             Grid.Parent.Top = _y;

@@ -66,7 +66,8 @@ namespace DaldeTia.MiShell_2020
       PortInUse = (String)me.SelectedItem;
       Debug("[mishellportCOM ==> PortInUse = " + PortInUse);
       // The port that is already open, if any, is read into TheDialCom; Close compares it with the
-      // selection.
+      // selection. Without an answer it stays "none".
+      TheDialCom = NONE;
       ComFunction(__D_WHATISTHEPORT__, ref TheDialCom);
     }
 
@@ -83,11 +84,12 @@ namespace DaldeTia.MiShell_2020
     {
       MotherNotify(__DEVICE_ADD__, 0, portname_);
       // Only the change from no port to one port updates the indicator; the list itself is
-      // refilled on the next drop-down.
+      // refilled on the next drop-down, and the count follows every arrival as Remove does.
       if (NbItemPort == 1)
       {
-        Set_Indicateur(__I_EXIST__); NbItemPort++;
+        Set_Indicateur(__I_EXIST__);
       }
+      NbItemPort++;
     }
     private void Remove(String portname_)
     {

@@ -165,6 +165,7 @@ namespace MiShell.Tests
             Ui.Run(() =>
             {
                 using (var s = new Shell("/BMAC\n/baudrate=9600\n/timeout=300\n/FOO\n"))
+                using (new Board(s.Folder))
                 {
                     s.Window.CompileOnly();
                     Assert.Contains("Erreur ligne 4 : directive inconnue", s.Journal);
@@ -172,6 +173,20 @@ namespace MiShell.Tests
                     s.Run();
                     Assert.Equal(new[] { "BMAC", "9600", "300" }, new[] { Com(s).DriverMidi, Com(s).BaudRate, Com(s).TimeOut.ToString() });
                     Assert.Contains("Erreur ligne 5 : timeout hors limites : 5", s.Journal);
+                    s.Load("script.MiShell", "/MAC23\n12\n$journal apres\n");
+                    s.Run();
+                    Assert.DoesNotContain("Erreur ligne 2", s.Journal);
+                    var com = new MiComm_2022();
+                    com.DriverMidi = "SIMULATION";
+                    com.Open("MIMU", "COM9", "115200");
+                    Assert.Equal(new[] { "MIMU", "115200" }, new[] { com.DriverMidi, com.BaudRate });
+                    com.Reset();
+                    Assert.Equal(new[] { "DMAC", "38400", "0" }, new[] { com.DriverMidi, com.BaudRate, com.Status.ToString() });
+                    Assert.True(com.IsOpen);
+                    com.Close();
+                    com.DriverMidi = "SIMULATION";
+                    com.Reset();
+                    Assert.Equal("DMAC", com.DriverMidi);
                 }
             });
         }
@@ -207,10 +222,18 @@ namespace MiShell.Tests
                     s.Run();
                     Shell.Pump(700);
                     var ascii = s.Get<Ascii_View>("asciiView");
-                    Assert.Contains("BONJOUR >", ((TextBox)typeof(Ascii_View).GetField("tb_edit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ascii)).Text);
+                    var texte = (TextBox)typeof(Ascii_View).GetField("tb_edit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ascii);
+                    Assert.Contains("BONJOUR >", texte.Text);
+                    var display = ascii.GetPtrDisplay();
+                    display(new byte[] { 65, 66 }, 2);
+                    display(new byte[] { 67, 68 }, 2);
+                    Shell.Pump(200);
+                    Assert.EndsWith("ABCD", texte.Text);
                     var stat = s.Get<DaldeTia.MiShell_2020.ComStatView>("statView");
                     var values = (int[])typeof(DaldeTia.MiShell_2020.ComStatView).GetField("_Value", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(stat);
                     Assert.True(stat.View);
+                    var ancre = s.Get<TextBox>("tbJournal");
+                    Assert.Equal(ancre.PointToScreen(new System.Drawing.Point(ancre.ClientSize)), new System.Drawing.Point(stat.Right, stat.Bottom));
                     Assert.Equal(2, values[0]);
                     typeof(DaldeTia.MiShell_2020.ComStatView).GetMethod("Grid_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(stat, new object[] { null, System.EventArgs.Empty });
                     Assert.Equal(0, Com(s).Cpt[0]);
