@@ -607,9 +607,9 @@ namespace DaldeTia
                                 int w = L_IndexInOrder[first + j];
                                 string directive_Ref = L_Directive[w].ToLower().Trim();
 
-                                // In the 'l' bucket, reaching the "$label" entry returns 2 before
-                                // any later entry is compared.
-                                if ((ndx == 11) & (directive_Ref.Equals("$label")))
+                                // In the 'l' bucket, the token "$label" returns 2 when its entry is
+                                // reached.
+                                if ((ndx == 11) & (directive_Ref.Equals("$label")) & (directive_.Equals("$label")))
 
                                 {
                                     //le $label seul c'est un success
@@ -1155,7 +1155,7 @@ namespace DaldeTia
                 // every set breakpoint is redrawn.
                 if (f_FromClick)
                 {
-                    g.FillRectangle(new SolidBrush(f_BreakPoint_ON ? Color.Red : Color.Black), refresh);
+                    g.FillRectangle(f_BreakPoint_ON ? Brushes.Red : Brushes.Black, refresh);
                     f_FromClick = false;
 
                 }
@@ -1168,7 +1168,7 @@ namespace DaldeTia
                         if (Tbl_BreakPointLigne[y])
                         {
                             RectangleF BouillonRect = new RectangleF(0, (y * HauteurLigne) + 5, __NUMBER_MARGE__, __NUMBER_MARGE__);
-                            g.FillRectangle(new SolidBrush(Color.Red), BouillonRect);
+                            g.FillRectangle(Brushes.Red, BouillonRect);
                         }
 
                     }
@@ -1262,13 +1262,15 @@ namespace DaldeTia
                 LigneActive = -1;
 
                 // A text shorter than the current margin keeps the margin and only clears
-                // breakpoints. A longer one rebuilds numbers, width, height and the table.
+                // breakpoints. A longer one sets the margin's line count and rebuilds numbers,
+                // width, height and the table.
                 if (MaxLigne < Current_NbLigne)
                 {
                     Reset_TblBreakPoint();
                 }
                 else
                 {
+                    Current_NbLigne = MaxLigne;
                     Set_TopAlignement();
                     Set_Number(MaxLigne);
                     Set_Width(Get_NumberWidth(MaxLigne));
@@ -1286,7 +1288,7 @@ namespace DaldeTia
                 // text or the shell no longer accepts that line.
                 for (int i = 0; i < Tbl_BreakPointLigne.Length; i++)
                 {
-                    if (i > MaxLigne)
+                    if (i >= MaxLigne)
                     {
                         //la ligne de bp se trouve apres la derniere du texte
                         if (Tbl_BreakPointLigne[i])

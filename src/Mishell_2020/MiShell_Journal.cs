@@ -157,6 +157,7 @@ parentNotify(b ? __SAVEAS_OK__ : __SAVEAS_FALSE__, LastSavefileName, ref data);
     private void ResetValue()
     {
       MaxLigne = _MAX_LIGNE_;
+      if (pgb != null) pgb.Maximum = MaxLigne;
       TimeInJournal = true;
       All_or_Diff = true;
       OutputInJournal = true;

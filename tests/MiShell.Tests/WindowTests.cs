@@ -60,6 +60,20 @@ namespace MiShell.Tests
                     Assert.False(ScriptTests.MarginClick(s, 0));
                     Assert.True(ScriptTests.MarginClick(s, 1));
                     Assert.False(ScriptTests.MarginClick(s, 1));
+                    s.Load("script.MiShell", string.Concat(Enumerable.Repeat("$journal x\n", 250)));
+                    s.Editor.Select(s.Editor.GetFirstCharIndexFromLine(235), 0);
+                    s.Editor.ScrollToCaret();
+                    Shell.Pump();
+                    Assert.True(ScriptTests.MarginClick(s, 230));
+                    var marge = s.Get<SplitContainer>("splitEditor").Panel1.Controls["b"];
+                    int hauteur = (int)typeof(DaldeTia.MiShell_2020.MiShell_Marges).GetField("HauteurLigne", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(s.Get<DaldeTia.MiShell_2020.MiShell_Marges>("marges"));
+                    using (var image = new Bitmap(marge.Width, marge.Height))
+                    {
+                        marge.DrawToBitmap(image, new Rectangle(Point.Empty, image.Size));
+                        marge.DrawToBitmap(image, new Rectangle(Point.Empty, image.Size));
+                        Assert.Equal(Color.Red.ToArgb(), image.GetPixel(5, 230 * hauteur + 10).ToArgb());
+                        Assert.Equal(Color.Black.ToArgb(), image.GetPixel(5, 229 * hauteur + 10).ToArgb());
+                    }
                 }
             });
         }
@@ -140,6 +154,10 @@ namespace MiShell.Tests
                     journal.Name = s.PathOf(Path.Combine("absent", "j.txt"));
                     journal.Save(32);
                     Assert.Contains("Échec de la sauvegarde du journal : " + s.PathOf(Path.Combine("absent", "j.txt")), s.Journal);
+                    journal.Limit = "100";
+                    journal.Generique("script");
+                    for (int i = 0; i < 150; i++) s.Window.JournalWrite("ligne " + i);
+                    Assert.Equal(8000, s.Get<ProgressBar>("pgbJournal").Maximum);
                 }
             });
         }
