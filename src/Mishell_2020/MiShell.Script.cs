@@ -319,8 +319,7 @@ namespace DaldeTia.MiShell_2020
             if (Running) return;
             variables.Delete_UserVar();
             bool ok = Compile(EditorLines, CTE_MISHELL.__COMPIL_FROM_SCRIPT__, __EDITOR__);
-            bool vide = !actions.Find_FirstUtile(0);
-            if (vide)
+            if (!actions.Find_FirstUtile(0))
             {
                 confirm.Ask(CTE_MISHELL.__WARNING_NO_SCRIPT__);
                 return;

@@ -163,11 +163,17 @@ namespace MiShell.Tests
         {
             var marges = s.Get<DaldeTia.MiShell_2020.MiShell_Marges>("marges");
             var number = s.Get<SplitContainer>("splitEditor").Panel1.Controls["n"];
-            int height = (int)typeof(DaldeTia.MiShell_2020.MiShell_Marges).GetField("HauteurLigne", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(marges);
+            int height = LineHeight(s);
             Cursor.Position = number.PointToScreen(new System.Drawing.Point(5, line_ * height + height / 2));
             typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(number, new object[] { System.EventArgs.Empty });
             return marges.IsItBreakPoint(line_);
         }
+
+        /// <summary>
+        /// The height of one line in the margin.
+        /// </summary>
+        internal static int LineHeight(Shell s) =>
+            (int)typeof(DaldeTia.MiShell_2020.MiShell_Marges).GetField("HauteurLigne", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(s.Get<DaldeTia.MiShell_2020.MiShell_Marges>("marges"));
 
         [Fact]
         public void Stop_control_ends_a_running_script()

@@ -66,7 +66,7 @@ namespace MiShell.Tests
                     Shell.Pump();
                     Assert.True(ScriptTests.MarginClick(s, 230));
                     var marge = s.Get<SplitContainer>("splitEditor").Panel1.Controls["b"];
-                    int hauteur = (int)typeof(DaldeTia.MiShell_2020.MiShell_Marges).GetField("HauteurLigne", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(s.Get<DaldeTia.MiShell_2020.MiShell_Marges>("marges"));
+                    int hauteur = ScriptTests.LineHeight(s);
                     using (var image = new Bitmap(marge.Width, marge.Height))
                     {
                         marge.DrawToBitmap(image, new Rectangle(Point.Empty, image.Size));
